@@ -103,9 +103,9 @@ namespace CommentaryMaster
 			InitializeNameList();
 			InitializeVariables();
 
-			m_SamplesFolder = Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments) + @"\CM05\Samples\";
-			m_SpeechFolder = Environment.GetFolderPath (System.Environment.SpecialFolder.MyDocuments) + @"\CM05\Speech\";
-			m_WorkingFolder = Environment.CurrentDirectory + @"\";
+			m_SamplesFolder = Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments) + Path.DirectorySeparatorChar + "CM05" + Path.DirectorySeparatorChar + "Samples" + Path.DirectorySeparatorChar;
+			m_SpeechFolder = Environment.GetFolderPath (System.Environment.SpecialFolder.MyDocuments) + Path.DirectorySeparatorChar + "CM05" + Path.DirectorySeparatorChar + "Speech" + Path.DirectorySeparatorChar;
+			m_WorkingFolder = Environment.CurrentDirectory + Path.DirectorySeparatorChar;
 
 			if (!Directory.Exists(m_SamplesFolder))
 			{
@@ -686,7 +686,8 @@ namespace CommentaryMaster
 					if (m_OpenFileFlag == true)
 						MenuClose();
 					
-					MenuOpen();
+					if (!MenuOpen())
+						return;
 					UpdateListBoxLeft();
 
 					m_OpenFileFlag = true;
@@ -703,24 +704,25 @@ namespace CommentaryMaster
 			}
 		}
 
-		private void MenuOpen()
+		private bool MenuOpen()
 		{
 			m_HdrBig = new BigFile();
 			if (!m_HdrBig.LoadBigDirectory(m_HdrFileName, ".hdr"))
 			{
 				Win32.MessageBox(0, "Wrong Header file", "Error - Commentary Master 2005", 0);
-				return;
+				return false;
 			}
 
 			m_DatBig = new BigFile();
 			if (!m_DatBig.LoadBigDirectory(m_DatFileName, ".dat"))
 			{
 				Win32.MessageBox(0, "Wrong Data file", "Error - Commentary Master 2005", 0);
-				return;
+				return false;
 			}
 
 			// The RAM slot counter restarts for each newly loaded archive.
 			m_IndexInRAM = 0;
+			return true;
 		}
 
 		// Save the BIG file
@@ -1311,8 +1313,8 @@ namespace CommentaryMaster
 						break;
 				}
 			}
-			// Items are added unsorted and the list is sorted afterwards; setting index 0 throws
-			// if no entries were added.
+			// Items are added unsorted and the list is sorted afterwards; it is filled only after
+			// both archives loaded, and setting index 0 throws if they hold no entries.
 			listBoxLeft.SelectedIndex = 0;
 			listBoxLeft.Sorted = true;
 		}
