@@ -152,7 +152,7 @@ namespace CommentaryMaster.Tests
 			int offset = 0;
 			foreach (byte[] s in samples)
 			{
-				m.Write(new byte[] { (byte)(offset >> 16), (byte)(offset >> 8), 7, (byte)s.Length }, 0, 4);
+				m.Write(new byte[] { (byte)(offset >> 16), (byte)(offset >> 8), 7, 0x55 }, 0, 4);
 				offset += s.Length;
 			}
 			m.Write(new byte[] { 9, 8, 7 }, 0, 3);
