@@ -139,6 +139,13 @@ namespace CommentaryMaster.Tests
 			return Path.Combine(m_Form.m_SpeechFolder, name);
 		}
 
+		// The header and data of the selected speech, as Speech > Export writes them
+		protected byte[][] Exported(string name)
+		{
+			Click("menuSpeechExport");
+			return new byte[][] { File.ReadAllBytes(Speech(name + ".hdr")), File.ReadAllBytes(Speech(name + ".dat")) };
+		}
+
 		// A speech header (see HdrFile): type 1, 2 parameter bytes a sample, offsets from the
 		// samples' lengths, and 3 trailing bytes.
 		protected static byte[] Header(uint playerId, byte[][] samples)

@@ -49,13 +49,6 @@ namespace CommentaryMaster.Tests
 			Open(m_Hdr, m_Dat);
 		}
 
-		// The header and data of the selected speech, as Speech > Export writes them
-		byte[][] Exported()
-		{
-			Click("menuSpeechExport");
-			return new byte[][] { File.ReadAllBytes(Speech("00101.hdr")), File.ReadAllBytes(Speech("00101.dat")) };
-		}
-
 		[Test]
 		public void ExportThenImportKeepsTheSamples()
 		{
@@ -66,9 +59,7 @@ namespace CommentaryMaster.Tests
 			CollectionAssert.AreEqual(Wav(300), File.ReadAllBytes(m_Form.m_SamplesFolder + "00101_Sample_1.wav"));
 
 			Click("menuSampleImport");
-			byte[][] speech = Exported();
-			CollectionAssert.AreEqual(Header(101, m_Sounds), speech[0]);
-			CollectionAssert.AreEqual(Concat(m_Sounds), speech[1]);
+			CollectionAssert.AreEqual(new byte[][] { Header(101, m_Sounds), Concat(m_Sounds) }, Exported("00101"));
 			CollectionAssert.IsEmpty(m_Messages);
 		}
 
@@ -81,9 +72,7 @@ namespace CommentaryMaster.Tests
 			Click("menuSampleImport");
 			CollectionAssert.AreEqual(new string[] { "File Not Found: " + m_Form.m_SamplesFolder + "00101_Sample_2.wav" }, m_Messages);
 			m_Sounds[0] = Sound(Wav(5000));
-			byte[][] speech = Exported();
-			CollectionAssert.AreEqual(Header(101, m_Sounds), speech[0]);
-			CollectionAssert.AreEqual(Concat(m_Sounds), speech[1]);
+			CollectionAssert.AreEqual(new byte[][] { Header(101, m_Sounds), Concat(m_Sounds) }, Exported("00101"));
 		}
 
 		// Sample > Edit with an editor that saves into the Samples folder or not
@@ -111,7 +100,7 @@ namespace CommentaryMaster.Tests
 			Edit(1, true);
 			Assert.AreEqual("Speech 00101 Updated.", Get<StatusBar>("statusBarLeft").Text);
 			m_Sounds[1] = Sound(Wav(2000));
-			CollectionAssert.AreEqual(Concat(m_Sounds), Exported()[1]);
+			CollectionAssert.AreEqual(Concat(m_Sounds), Exported("00101")[1]);
 
 			Edit(0, false);
 			Assert.AreEqual("00101_Sample_0.wav not saved.", Get<StatusBar>("statusBarRight").Text);

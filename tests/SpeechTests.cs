@@ -96,9 +96,7 @@ namespace CommentaryMaster.Tests
 		{
 			OpenArchives();
 			Select("00101");
-			Click("menuSpeechExport");
-			CollectionAssert.AreEqual(Header(101, m_Speeches["00101"]), File.ReadAllBytes(Speech("00101.hdr")));
-			CollectionAssert.AreEqual(Concat(m_Speeches["00101"]), File.ReadAllBytes(Speech("00101.dat")));
+			CollectionAssert.AreEqual(new byte[][] { Header(101, m_Speeches["00101"]), Concat(m_Speeches["00101"]) }, Exported("00101"));
 		}
 
 		[Test]
@@ -135,9 +133,7 @@ namespace CommentaryMaster.Tests
 			Open(m_Hdr, m_Dat);
 			CollectionAssert.AreEqual(new string[] { "00101 Aldo Test", "00102 Bruno Test", "COMMON" }, Items(Left));
 			Select("00101");
-			Click("menuSpeechExport");
-			CollectionAssert.AreEqual(Header(101, m_Speeches["00101"]), File.ReadAllBytes(Speech("00101.hdr")));
-			CollectionAssert.AreEqual(Concat(m_Speeches["00101"]), File.ReadAllBytes(Speech("00101.dat")));
+			CollectionAssert.AreEqual(new byte[][] { Header(101, m_Speeches["00101"]), Concat(m_Speeches["00101"]) }, Exported("00101"));
 		}
 
 		[Test]
@@ -231,12 +227,10 @@ namespace CommentaryMaster.Tests
 			Click("menuClose");
 			Open(m_Hdr, m_Dat);
 			Select("70001");
-			Click("menuSpeechExport");
 			byte[] hdr = Header(101, m_Speeches["00101"]);
 			hdr[2] = 0x11;
 			hdr[3] = 0x71;
-			CollectionAssert.AreEqual(hdr, File.ReadAllBytes(Speech("70001.hdr")));
-			CollectionAssert.AreEqual(Concat(m_Speeches["00101"]), File.ReadAllBytes(Speech("70001.dat")));
+			CollectionAssert.AreEqual(new byte[][] { hdr, Concat(m_Speeches["00101"]) }, Exported("70001"));
 		}
 
 		[Test]
