@@ -17,6 +17,12 @@ namespace CommentaryMaster.Tests
 		protected List<string> m_Messages = new List<string>();
 		protected string m_Hdr, m_Dat;
 
+		// An exception in a dialog's handler fails the test instead of showing Mono's error dialog.
+		static Harness()
+		{
+			Application.SetUnhandledExceptionMode(UnhandledExceptionMode.ThrowException);
+		}
+
 		[SetUp]
 		public void SetUp()
 		{

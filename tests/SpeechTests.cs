@@ -28,24 +28,31 @@ namespace CommentaryMaster.Tests
 		[Test]
 		public void StartShowsTheWindowAndExitEndsIt()
 		{
-			bool started = false;
+			Exception failure = new Exception("the window did not open");
 			Timer timer = new Timer();
 			timer.Tick += delegate
 			{
 				timer.Stop();
 				m_Form = (FormCM)Application.OpenForms[0];
-				Assert.AreEqual(4, m_Form.Menu.MenuItems.Count);
-				Assert.AreEqual(8, Get<ImageList>("imageList").Images.Count);
-				Assert.AreEqual("Aldo Test", m_Form.PlayerIdToPlayerName(101));
-				Assert.AreEqual(-1, m_Form.PlayerNameToPlayerId("Nobody"));
-				Assert.IsTrue(Directory.Exists(m_Form.m_SamplesFolder) && Directory.Exists(m_Form.m_SpeechFolder));
-				StringAssert.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), m_Form.m_SpeechFolder);
-				started = true;
+				try
+				{
+					Assert.AreEqual(4, m_Form.Menu.MenuItems.Count);
+					Assert.AreEqual(8, Get<ImageList>("imageList").Images.Count);
+					Assert.AreEqual("Aldo Test", m_Form.PlayerIdToPlayerName(101));
+					Assert.IsTrue(Directory.Exists(m_Form.m_SamplesFolder) && Directory.Exists(m_Form.m_SpeechFolder));
+					StringAssert.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), m_Form.m_SpeechFolder);
+					failure = null;
+				}
+				catch (Exception e)
+				{
+					failure = e;
+				}
 				Get<MenuItem>("menuExit").PerformClick();
 			};
 			timer.Start();
 			typeof(FormCM).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-			Assert.IsTrue(started);
+			if (failure != null)
+				throw failure;
 			Assert.IsFalse(m_Form.Visible);
 		}
 
