@@ -79,6 +79,8 @@ namespace CommentaryMaster
 			if( m_Signature[0] != 'B' || m_Signature[1] != 'I' || 
 				m_Signature[2] != 'G' || m_Signature[3] != 'F' )
 			{
+				r.Close();
+				stream.Close();
 				return false;
 			}
 			m_TotalFileLength = r.ReadUInt32();
@@ -345,12 +347,16 @@ namespace CommentaryMaster
 			fileStreamIn.Close();
 
 			// Delete .bak
-			if( File.Exists(m_BigName+".bak") )
-				File.Delete(m_BigName+".bak");
+			if( File.Exists(fileName+".bak") )
+				File.Delete(fileName+".bak");
 
 			// backup the original file
-			File.Move( m_BigName, m_BigName+".bak" );
-			File.Move("Temp.big", m_BigName );
+			if( File.Exists(fileName) )
+				File.Move( fileName, fileName+".bak" );
+			File.Move("Temp.big", fileName );
+
+			// Start addresses, names and states now follow the saved file's layout
+			LoadBigDirectory( fileName, m_Extension );
 		}
 	} // BigFile
 }// Commentary

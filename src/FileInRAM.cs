@@ -19,10 +19,16 @@ namespace CommentaryMaster
 			FileStream stream = new FileStream( fileName, FileMode.Open, FileAccess.Read );
 			var reader = new BinaryReader( stream );
 
-			bool ok = Load( reader, (uint)stream.Length );
-
-			reader.Close();
-			stream.Close();
+			bool ok;
+			try
+			{
+				ok = Load( reader, (uint)stream.Length );
+			}
+			finally
+			{
+				reader.Close();
+				stream.Close();
+			}
 
 			return ok;
 		}

@@ -665,19 +665,15 @@ namespace CommentaryMaster
 
 			if (openFileDialog.ShowDialog()==DialogResult.OK)
 			{
-				m_HdrFileName = openFileDialog.FileName;
-				m_HdrPath = Path.GetDirectoryName (m_HdrFileName);
+				string hdrFileName = openFileDialog.FileName;
 
 				openFileDialog.Filter = "data files (dat_*.big)|dat_*.big";
 				openFileDialog.Title = "Open Data File";
 				if (openFileDialog.ShowDialog()==DialogResult.OK)
 				{
-					m_DatFileName = openFileDialog.FileName;
-					m_DatPath = Path.GetDirectoryName (m_DatFileName);
-
 					// Both archives must sit in the same folder; on mismatch nothing is opened and
-					// the current state is kept.
-					if (m_DatPath != m_HdrPath)
+					// the current state, file names included, is kept.
+					if (Path.GetDirectoryName (openFileDialog.FileName) != Path.GetDirectoryName (hdrFileName))
 					{
 						Win32.MessageBox(0, "Headers and Data files MUST be in the same directory.", "Error - Commentary Master 2005", 0);
 						return;
@@ -685,6 +681,11 @@ namespace CommentaryMaster
 
 					if (m_OpenFileFlag == true)
 						MenuClose();
+
+					m_HdrFileName = hdrFileName;
+					m_HdrPath = Path.GetDirectoryName (m_HdrFileName);
+					m_DatFileName = openFileDialog.FileName;
+					m_DatPath = Path.GetDirectoryName (m_DatFileName);
 					
 					if (!MenuOpen())
 						return;
@@ -793,6 +794,8 @@ namespace CommentaryMaster
 				if (!m_CurrentHdr.Load(reader, m_HdrBig.m_FileLength[k])) 
 				{
 					Win32.MessageBox(0, "Cannot load speech " + fileName, "Error - Commentary Master 2005", 0);
+					reader.Close();
+					input.Close();
 					return;
 				}
 				reader.Close();
@@ -808,6 +811,8 @@ namespace CommentaryMaster
 				if (!m_CurrentDat.Load(reader, m_DatBig.m_FileLength[k])) 
 				{
 					Win32.MessageBox(0, "Cannot load speech " + fileName, "Error - Commentary Master 2005", 0);
+					reader.Close();
+					input.Close();
 					return;
 				}
 				reader.Close();

@@ -67,14 +67,20 @@ namespace CommentaryMaster.Tests
 		[Test]
 		public void OpenRefusesWrongArchives()
 		{
-			Start();
-			File.WriteAllText(m_Hdr, "not an archive");
-			File.WriteAllText(m_Dat, "not an archive");
-			Open(m_Hdr, m_Dat);
+			OpenArchives();
+			string wrong = Path.Combine(m_Dir, "hdr_wrong.big");
+			File.WriteAllText(wrong, "not an archive");
 			string other = Path.Combine(Directory.CreateDirectory(Path.Combine(m_Dir, "other")).FullName, "dat_test.big");
-			File.Copy(m_Dat, other);
-			Open(m_Hdr, other);
-			CollectionAssert.AreEqual(new string[] { "Wrong Header file", "Headers and Data files MUST be in the same directory." }, m_Messages);
+			File.WriteAllText(other, "not an archive");
+			// Refused, the open archives stay and are saved where they were read
+			Open(wrong, other);
+			Click("menuSave");
+			Assert.AreEqual("not an archive", File.ReadAllText(wrong));
+			Assert.AreEqual("not an archive", File.ReadAllText(other));
+			Assert.AreEqual(4, Left.Items.Count);
+
+			Open(wrong, m_Dat);
+			CollectionAssert.AreEqual(new string[] { "Headers and Data files MUST be in the same directory.", "Wrong Header file" }, m_Messages);
 			Assert.AreEqual(0, Left.Items.Count);
 			Assert.IsFalse(Get<MenuItem>("menuSave").Enabled);
 		}
@@ -132,7 +138,11 @@ namespace CommentaryMaster.Tests
 			byte[] hdr = File.ReadAllBytes(m_Hdr);
 			Select("00999");
 			Click("menuRemove");
+			BigFile dat = Get<BigFile>("m_DatBig");
 			Click("menuSave");
+			// The saved archive reads its new layout
+			using (BinaryReader r = new BinaryReader(dat.GetFileStream("COMMON")))
+				CollectionAssert.AreEqual(m_Speeches["COMMON"][0], r.ReadBytes(256));
 			CollectionAssert.AreEqual(hdr, File.ReadAllBytes(m_Hdr + ".bak"));
 			Assert.IsTrue(File.Exists(m_Dat + ".bak"));
 
