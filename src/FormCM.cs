@@ -89,7 +89,7 @@ namespace CommentaryMaster
 		private System.Windows.Forms.ListBox listBoxLeft;
 		private System.Windows.Forms.ListBox listBoxRight;
 		private System.Windows.Forms.ToolBarButton buttonImportPlus;
-		private System.Windows.Forms.MenuItem menuMportPlayers;
+		private System.Windows.Forms.MenuItem menuImportPlayers;
 		private System.Windows.Forms.MenuItem menuRemoveUnknown;
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.MenuItem menuSave;
@@ -168,7 +168,7 @@ namespace CommentaryMaster
 			this.menuSpeech = new System.Windows.Forms.MenuItem();
 			this.menuSpeechExport = new System.Windows.Forms.MenuItem();
 			this.menuSpeechImport = new System.Windows.Forms.MenuItem();
-			this.menuMportPlayers = new System.Windows.Forms.MenuItem();
+			this.menuImportPlayers = new System.Windows.Forms.MenuItem();
 			this.menuClone = new System.Windows.Forms.MenuItem();
 			this.menuRemove = new System.Windows.Forms.MenuItem();
 			this.menuRemoveUnknown = new System.Windows.Forms.MenuItem();
@@ -342,7 +342,7 @@ namespace CommentaryMaster
 			this.menuSpeech.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																						this.menuSpeechExport,
 																						this.menuSpeechImport,
-																						this.menuMportPlayers,
+																						this.menuImportPlayers,
 																						this.menuClone,
 																						this.menuRemove,
 																						this.menuRemoveUnknown});
@@ -360,11 +360,11 @@ namespace CommentaryMaster
 			this.menuSpeechImport.Text = "Import";
 			this.menuSpeechImport.Click += new System.EventHandler(this.menuSpeechImport_Click);
 			// 
-			// menuMportPlayers
+			// menuImportPlayers
 			// 
-			this.menuMportPlayers.Index = 2;
-			this.menuMportPlayers.Text = "Import Players";
-			this.menuMportPlayers.Click += new System.EventHandler(this.menuMportPlayers_Click);
+			this.menuImportPlayers.Index = 2;
+			this.menuImportPlayers.Text = "Import Players";
+			this.menuImportPlayers.Click += new System.EventHandler(this.menuImportPlayers_Click);
 			// 
 			// menuClone
 			// 
@@ -1415,7 +1415,7 @@ namespace CommentaryMaster
 			ImportAllSelectedSpeech();
 		}
 
-		private void menuMportPlayers_Click(object sender, System.EventArgs e)
+		private void menuImportPlayers_Click(object sender, System.EventArgs e)
 		{
 			ImportPlusSpeech();
 		}

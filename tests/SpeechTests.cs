@@ -202,7 +202,7 @@ namespace CommentaryMaster.Tests
 
 		void ImportPlayers(bool add, bool replace, params int[] indices)
 		{
-			Click("menuMportPlayers", delegate(Form f)
+			Click("menuImportPlayers", delegate(Form f)
 			{
 				FormImportPlus dialog = (FormImportPlus)f;
 				m_Listed = new List<string>(Items(dialog.listBoxPlayers));
