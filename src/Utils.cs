@@ -16,12 +16,12 @@ namespace CommentaryMaster
 
 		public static int FileNameToInt( string filename )
 		{
-			int fileNameLenght = filename.Length;
+			int fileNameLength = filename.Length;
 
-			char[] c = filename.ToCharArray(0,fileNameLenght);
+			char[] c = filename.ToCharArray(0,fileNameLength);
 			int value = 0;
 
-			for( int i=0; i<fileNameLenght; i++ )
+			for( int i=0; i<fileNameLength; i++ )
 			{
 				if( c[i] < '0' || c[i] > '9' )
 					return -1;
