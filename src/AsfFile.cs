@@ -12,7 +12,7 @@ namespace CommentaryMaster
 
 	public class AsfFile : FileInRAM
 	{
-		byte[] v;
+		byte[] m_Data;
 		uint m_FileLength;
 
 
@@ -23,10 +23,10 @@ namespace CommentaryMaster
 		public bool Load( AsfFile src )
 		{
 			m_FileLength = src.m_FileLength;
-			v = new byte[m_FileLength];
+			m_Data = new byte[m_FileLength];
 
 			for( int i=0; i<m_FileLength; ++i )
-				v[i] = src.v[i];
+				m_Data[i] = src.m_Data[i];
 
 			return true;
 		}
@@ -97,30 +97,30 @@ namespace CommentaryMaster
 			}
 
 			m_FileLength = Utils.RoundUp256(loaded);
-			v = new byte[m_FileLength];
+			m_Data = new byte[m_FileLength];
 
 			r.BaseStream.Position = pos;
 
 			// read what was already loaded:
-			byte[] b5 = r.ReadBytes((int)loaded);
+			byte[] loadedBytes = r.ReadBytes((int)loaded);
 			for( uint i=0; i<loaded; ++i )
-				v[i] = b5[i];
+				m_Data[i] = loadedBytes[i];
 
 			// .... and add zeroes if needed
 			for( uint i=loaded; i<m_FileLength; ++i )
-				v[i] = 0;
+				m_Data[i] = 0;
 
 			return true;
 		}
 
 		public override void Save( BinaryWriter w )
 		{
-			w.Write( v );
+			w.Write( m_Data );
 		}
 
 		public override uint GetFileLength()
 		{
-			uint fileLength = (uint)v.Length;
+			uint fileLength = (uint)m_Data.Length;
 
 			return fileLength;
 		}
