@@ -120,9 +120,7 @@ namespace CommentaryMaster
 
 		public override uint GetFileLength()
 		{
-			uint fileLength = (uint)m_Data.Length;
-
-			return fileLength;
+			return (uint)m_Data.Length;
 		}
 	}
 }

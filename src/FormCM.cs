@@ -1334,7 +1334,7 @@ namespace CommentaryMaster
 			// Selecting index 0 throws when the speech has no samples.
 			listBoxRight.SelectedIndex = 0;
 
-			statusBarLeft.Text = "Speech: " + (string)listBoxLeft.SelectedItem;
+			statusBarLeft.Text = "Speech: " + listBoxLeft.SelectedItem;
 			if (m_CurrentHdr.NSamples == 1)
 				statusBarRight.Text = m_CurrentHdr.NSamples.ToString() + " Sample";
 			else
